@@ -1,5 +1,5 @@
-// A stand-in for the legacy API of a MongoDB driver package that no registry here serves: only
-// the calls that src/Program.cs makes, each handed on to the MongoDB.Driver package.
+// A stand-in for the legacy driver API that no registry here serves: the calls that
+// src/Program.cs makes, each handed on to the MongoDB.Driver package.
 using MongoDB.Bson;
 
 namespace MongoDB.Driver {
