@@ -12,7 +12,7 @@ check "missing folder" "does not exists or inaccessable" "$(load localhost db co
 dir=$(mktemp -d)
 dotnet run stubs/MongoServer.cs 27018 > "$dir/server.log" 2>&1 &
 server=$!
-trap 'kill $server; rm -rf "$dir"' EXIT
+trap 'kill $server; wait; rm -rf "$dir"' EXIT
 for i in {1..120}; do grep -q Listening "$dir/server.log" && break; sleep 1; done
 echo '{"_id": "kept", "n": 1}' > "$dir/a.json"
 echo '{"n": 2}' > "$dir/b.json"
