@@ -64,14 +64,16 @@ namespace MongoDataLoader {
       // Only files directly in the folder ending in .json are read; subfolders are not searched,
       // and an empty folder reports zero inserted and zero rejected.
       foreach ( string file in System.IO.Directory.GetFiles(args[3], "*.json") ) {
-        // Parse and Insert are outside any try, so one malformed file or a thrown insert ends the
-        // whole run; earlier files stay inserted and the totals are never printed.
-        Rec = BsonDocument.Parse(LoadJSON(file));
-        WriteConcernResult wcr = mongoCollection.Insert(Rec);
-        if (wcr.Ok)
-          cnt_ok++;
-        else
+        try {
+          Rec = BsonDocument.Parse(LoadJSON(file));
+          WriteConcernResult wcr = mongoCollection.Insert(Rec);
+          if (wcr.Ok)
+            cnt_ok++;
+          else
+            cnt_err++;
+        } catch (Exception) {
           cnt_err++;
+        }
         // A dot every 25 files, counting both outcomes, e.g. 60 files print two dots.
         if (((cnt_ok + cnt_err) % 25) == 0)
           Console.Write(".");

@@ -17,8 +17,9 @@ for i in {1..120}; do grep -q Listening "$dir/server.log" && break; sleep 1; don
 echo '{"_id": "kept", "n": 1}' > "$dir/a.json"
 echo '{"n": 2}' > "$dir/b.json"
 echo '{"n": 3}' > "$dir/c.txt"
-check "load" "2 insrted, 0 rejected" "$(load localhost:27018 db col "$dir")"
+echo '{' > "$dir/d.json"
+check "load" "2 insrted, 1 rejected" "$(load localhost:27018 db col "$dir")"
 check "stored" 'db.col { "_id" : "kept"' "$(cat "$dir/server.log")"
-check "load again" "1 insrted, 1 rejected" "$(load localhost:27018 db col "$dir")"
+check "load again" "1 insrted, 2 rejected" "$(load localhost:27018 db col "$dir")"
 echo "$pass passed, $fail failed"
 [ "$fail" = 0 ]
