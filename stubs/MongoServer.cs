@@ -1,4 +1,4 @@
-// A stand-in for a MongoDB server: answers isMaster and insert, keeping documents in memory.
+// A stand-in for a MongoDB server: answers isMaster and insert, keeping the stored _ids in memory.
 // Run: dotnet run stubs/MongoServer.cs [port]
 #:package MongoDB.Bson@3.14.0
 using System.Net.Sockets;
