@@ -8,11 +8,9 @@ namespace MongoDataLoader {
     /// Reads the whole file into memory; each file must hold exactly one JSON document.
     /// </summary>
     private static string LoadJSON(string name) {
-      string retVal = "";
       using (System.IO.StreamReader sr = new System.IO.StreamReader(name)) {
-        retVal = sr.ReadToEnd();
+        return sr.ReadToEnd();
       }
-      return retVal;
     }
 
     static void Main(string[] args) {
