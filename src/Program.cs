@@ -56,7 +56,7 @@ namespace MongoDataLoader {
 
       MongoCollection<BsonDocument> mongoCollection = mongoDatabase.GetCollection<BsonDocument>(args[2]);
       long cnt_ok = 0, cnt_err = 0;
-      BsonDocument Rec = new BsonDocument();
+      BsonDocument Rec;
 
 
       // Only files directly in the folder ending in .json are read; subfolders are not searched,
